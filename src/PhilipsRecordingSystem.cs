@@ -592,6 +592,9 @@ namespace Velneto.RISr2.PhilipsRecodingSystem
                     IsRecording = true;
                     Logger.Log(101950," _smAudio.Record");
 
+                    if (mVolumeTimer != null)
+                        mVolumeTimer.Start();
+
                     this.SetRecordingState(IRecordingSystem.RecordingState.recording);
                     this.RaiseOnRecordEvent();
                     Logger.Log(101950,"RaiseOnRecordEvent");
@@ -640,6 +643,9 @@ namespace Velneto.RISr2.PhilipsRecodingSystem
                 _smAudio.Record();
                 IsRecording = true;
                 Logger.Log(101951, "_smAudio.Record");
+
+                if (mVolumeTimer != null)
+                    mVolumeTimer.Start();
 
                 this.SetRecordingState(IRecordingSystem.RecordingState.recording);
                 this.RaiseOnRecordEvent();
