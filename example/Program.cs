@@ -38,7 +38,9 @@ namespace Velneto.RISr2.Example
             Report(lSystem, "play");
             lSystem.stop(Alias);
             lSystem.save(lFilename, Alias);
-            Console.WriteLine("save: {0} holds {1} bytes", lFilename, new FileInfo(lFilename).Length);
+            // An empty dictation is not written.
+            Console.WriteLine("save: {0} {1}", lFilename,
+                File.Exists(lFilename) ? "holds " + new FileInfo(lFilename).Length + " bytes" : "not written (no audio)");
             return 0;
         }
 

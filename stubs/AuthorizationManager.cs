@@ -1,5 +1,5 @@
-// Stand-in for the host application's sign-in (Velneto.RISr2.r2Common.Login), which is not part of
-// this library: it holds the signed-in user's level for each key; a key it does not hold is Hidden.
+// Stand-in for the host application's sign-in, which is not part of this library: it holds
+// the signed-in user's level for each key; a key it does not hold is Hidden.
 using System.Collections.Generic;
 
 namespace Velneto.RISr2.r2Common.Login

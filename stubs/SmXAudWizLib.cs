@@ -1,5 +1,5 @@
-// Stand-in for the audio engine maker's audio setup wizard (SpeechMagic.Interop.SmXAudWizLib),
-// which can't be had here: it shows no dialog and completes at once.
+// Stand-in for the audio engine maker's audio setup wizard, which can't be had here: it shows
+// no dialog and completes at once.
 using System;
 
 namespace SpeechMagic.Interop.SmXAudWizLib

@@ -1,7 +1,7 @@
-// Stand-in for the audio engine's COM interop (SpeechMagic.Interop.SmXAudioLib): neither the engine
-// nor its sound devices can be had here. It keeps one PCM sound in memory, read from and written to
-// WAV files. The microphone is the WAV file named by the environment variable SMX_MICROPHONE, taken
-// whole as one take; the speaker plays nothing and leaves the position at the end.
+// Stand-in for the audio engine's COM interop: neither the engine nor its sound devices can be
+// had here. It keeps one PCM sound in memory, read from and written to WAV files. The microphone
+// is the WAV file named by the environment variable SMX_MICROPHONE, taken whole as one take; the
+// speaker plays nothing and leaves the position at the end.
 using System;
 using System.Collections.Generic;
 using System.IO;
