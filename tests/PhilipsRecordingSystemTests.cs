@@ -77,6 +77,18 @@ namespace Velneto.RISr2.PhilipsRecodingSystem.Tests
             return lPath;
         }
 
+        /// <summary>
+        /// Starts a new dictation in aName and records one take into it; returns the file's path.
+        /// </summary>
+        private String RecordNewDictation(String aName, String aAlias)
+        {
+            String lPath = Path.Combine(mDir, aName);
+            mSystem.openNew(lPath, aAlias);
+            mSystem.record(aAlias);
+            mSystem.stop(aAlias);
+            return lPath;
+        }
+
         private static long WaveMilliseconds(String aPath)
         {
             return (new FileInfo(aPath).Length - 44) / 16;
@@ -188,10 +200,7 @@ namespace Velneto.RISr2.PhilipsRecodingSystem.Tests
         [Fact]
         public void OpenSavesAndClosesTheFileOpenedBefore()
         {
-            String lFirst = Path.Combine(mDir, "first.wav");
-            mSystem.openNew(lFirst, "A");
-            mSystem.record("A");
-            mSystem.stop("A");
+            String lFirst = RecordNewDictation("first.wav", "A");
             mSystem.open(MakeWave("b.wav", 1000), "B");
 
             Assert.Equal(Take, WaveMilliseconds(lFirst));
@@ -336,10 +345,7 @@ namespace Velneto.RISr2.PhilipsRecodingSystem.Tests
         [Fact]
         public void SaveWritesANewFileOrSavesAKeptFileInPlace()
         {
-            String lNew = Path.Combine(mDir, "new.wav");
-            mSystem.openNew(lNew, "A");
-            mSystem.record("A");
-            mSystem.stop("A");
+            String lNew = RecordNewDictation("new.wav", "A");
             mSystem.save(lNew, "A");
 
             Assert.Equal(Take, WaveMilliseconds(lNew));
@@ -394,9 +400,7 @@ namespace Velneto.RISr2.PhilipsRecodingSystem.Tests
         [Fact]
         public void ActivateDictationSavesTheCurrentOneAndReopensTheOtherAtItsCursor()
         {
-            mSystem.openNew(Path.Combine(mDir, "first.wav"), "A");
-            mSystem.record("A");
-            mSystem.stop("A");
+            RecordNewDictation("first.wav", "A");
             mSystem.seekToPos(100, "A");
             mSystem.open(MakeWave("b.wav", 1000), "B");
             mSystem.seekToPos(400, "B");
@@ -428,9 +432,7 @@ namespace Velneto.RISr2.PhilipsRecodingSystem.Tests
         [Fact]
         public void WriteRecoveryCopiesTheActiveDictationAndKeepsTheCursor()
         {
-            mSystem.openNew(Path.Combine(mDir, "new.wav"), "A");
-            mSystem.record("A");
-            mSystem.stop("A");
+            RecordNewDictation("new.wav", "A");
             mSystem.seekToPos(100, "A");
             String lRecovery = Directory.CreateDirectory(Path.Combine(mDir, "recovery")).FullName;
 
