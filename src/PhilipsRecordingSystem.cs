@@ -252,12 +252,12 @@ namespace Velneto.RISr2.PhilipsRecodingSystem
 
         public sealed override void initialize()
         {
-            Logger.Log(101939, "Load Start: " + DateTime.Today.TimeOfDay);
+            Logger.Log(101939, "Load Start: " + DateTime.Now.TimeOfDay);
 
             if (_smAudio == null)
             {
                 _smAudio = SmAudioProvider.Instance.SmAudio;
-                Logger.Log(101939, "smAudio Initialize Done: " + DateTime.Today.TimeOfDay);
+                Logger.Log(101939, "smAudio Initialize Done: " + DateTime.Now.TimeOfDay);
             }
 
 
@@ -303,7 +303,7 @@ namespace Velneto.RISr2.PhilipsRecodingSystem
             // speed to the engine.
             WindingSpeed = WindingSpeed;
 
-            Logger.Log(101940, "Load End: " + DateTime.Today.TimeOfDay);
+            Logger.Log(101940, "Load End: " + DateTime.Now.TimeOfDay);
         }
 
         public sealed override bool isDirty(String aAlias)
