@@ -346,8 +346,7 @@ namespace Velneto.RISr2.PhilipsRecodingSystem
         public sealed override RecordingFormat getRecordingFormat(String aAlias)
         {
             Logger.Log(101944, "Alias: " + aAlias);
-            RecordingFormat RecordingFormat = new RecordingFormat();
-            return RecordingFormat;
+            return new RecordingFormat();
         }
 
         public sealed override void setRecordingFormat(String aAlias, RecordingFormat aRecordingFormat)
